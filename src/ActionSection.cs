@@ -1,5 +1,7 @@
 using System;
 using System.Configuration;
+using System.Configuration.Provider;
+using System.Web.Configuration;
 
 namespace Cybevex.Action
 {
@@ -15,6 +17,20 @@ namespace Cybevex.Action
             {
                 return (ProviderSettingsCollection)base["providers"];
             }
+        }
+
+        /// <summary>
+        /// Builds the providers that the named section lists; a missing section gives none.
+        /// </summary>
+        internal static ProviderCollection LoadProviders(string sectionName, Type providerType)
+        {
+            ProviderCollection providers = new ProviderCollection();
+            ActionSection section = (ActionSection)WebConfigurationManager.GetSection(sectionName);
+            if (section != null)
+            {
+                ProvidersHelper.InstantiateProviders(section.Providers, providers, providerType);
+            }
+            return providers;
         }
     }
 }

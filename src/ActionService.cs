@@ -187,9 +187,7 @@ namespace Cybevex.Action
             // source, and the earlier value is put back after the loop.
             if (properties.Action.IsRepeated && properties.Action.Repeater != null && properties.Action.Repeater is DatasourceQuestion)
             {
-                // This saves IsDocumentEnabled, not IsDocumentRepeatSource, and line 182 writes it
-                // back into IsDocumentRepeatSource.
-                previousDocumentRepeatSource = properties.Action.Repeater.IsDocumentEnabled;
+                previousDocumentRepeatSource = ((DatasourceQuestion)properties.Action.Repeater).IsDocumentRepeatSource;
                 ((DatasourceQuestion)properties.Action.Repeater).IsDocumentRepeatSource = true;
             }
 

@@ -128,7 +128,7 @@ namespace Cybevex.Action
             return result;
         }
 
-        private Dictionary<string, string> EvaluateParameters(string processedParams, Wizard wizard)
+        private Dictionary<string, string> EvaluateParameters(string processedParams, QAWizard.Wizard wizard)
         {
             Dictionary<string, string> parameters = new Dictionary<string, string>();
             string parameterName;
