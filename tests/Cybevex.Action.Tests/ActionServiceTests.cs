@@ -76,6 +76,7 @@ namespace Cybevex.Action.Tests
 
             Assert.Equal(ActionResultType.Success, result.Result);
             Assert.Equal("letter", File.ReadAllText(Path.Combine(root, "Acme", "Letter.docx")));
+            Assert.Equal(root + "/Acme", result.Outputs.Find(o => o.Name == "Output Folder").Value);
             Assert.Equal(ActionState.Finished, job.Action.State);
         }
 
@@ -159,13 +160,15 @@ namespace Cybevex.Action.Tests
             Assert.StartsWith("Test Action: Test Action Failure: boom", job.Messages());
         }
 
-        [Fact]
-        public void DisplayMessageRendersTheSanitizedMessageWithItsFontSettings()
+        [Theory]
+        [InlineData("#0F0", "Lime")]
+        [InlineData("Red", "Red")]
+        public void DisplayMessageRendersTheSanitizedMessageWithItsFontSettings(string colour, string rendered)
         {
             Job job = new Job(DisplayMessage)
                 .Input(MessageText, "<b>Hello [Name]</b><script>alert(1)</script>")
                 .Input("C9DEB5A7-B4C6-452F-9A29-219726B59E32", "Arial")
-                .Input("E3697D97-560F-4C7A-B9F9-C5574DD97131", "#0F0")
+                .Input("E3697D97-560F-4C7A-B9F9-C5574DD97131", colour)
                 .Input("FEF0DC97-6284-4FDB-B207-7814B5794FAD", "12pt")
                 .Input("1C110C99-ABEF-488A-9D60-F90FCD369B98", "true")
                 .Input("2EA53BDA-1695-40A3-88F6-7D5C3C4763C6", "True");
@@ -175,7 +178,7 @@ namespace Cybevex.Action.Tests
 
             Assert.Contains("<b>Hello Ann</b>", html);
             Assert.DoesNotContain("script", html);
-            Assert.Contains("style=\"color:Lime;font-family:Arial;font-weight:bold;", html);
+            Assert.Contains("style=\"color:" + rendered + ";font-family:Arial;font-weight:bold;", html);
             Assert.Contains("font-size:12pt", html);
             Assert.Contains("font-style:italic", html);
         }

@@ -95,6 +95,15 @@ namespace Cybevex.Action.Tests
             }
         }
 
+        /// <summary>
+        /// Sets a provider setting as Manage would; null puts it back to unset.
+        /// </summary>
+        public static void Manage(string settingsTypeId, string elementId, string value)
+        {
+            ActionService.Providers.ToString();
+            ConnectorSettingsElementTypeController.GetConnectorSettingsElementTypes(new Guid(settingsTypeId))[new Guid(elementId)].ElementValue = value;
+        }
+
         public static string TempFolder()
         {
             return Path.Combine(Path.GetTempPath(), "cybevex-tests", Guid.NewGuid().ToString("N"));
