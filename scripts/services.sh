@@ -11,7 +11,7 @@ export PGPASSWORD=cybevex
 POSTGRES="Host=127.0.0.1;Port=5432;Username=cybevex;Password=$PGPASSWORD;Database=cybevex"
 mkdir -p "$RUN"
 
-PACKAGES="mono-complete python3-aiosmtpd cups-daemon cups-client printer-driver-cups-pdf postgresql"
+PACKAGES="mono-complete python3-aiosmtpd cups-daemon cups-client printer-driver-cups-pdf postgresql mono-fastcgi-server4 nginx"
 missing=""
 for p in $PACKAGES; do
     dpkg -s "$p" >/dev/null 2>&1 || missing="$missing $p"

@@ -89,6 +89,8 @@ namespace Cybevex.Action
                     message.To.Add(txtSend.Text.Replace(";", ","));
                     message.From = new System.Net.Mail.MailAddress(m_EmailFrom);
                     message.BodyEncoding = System.Text.Encoding.UTF8;
+                    // Mono's SmtpClient cannot send attachments with a null body.
+                    message.Body = string.Empty;
                 }
                 catch
                 {
@@ -137,6 +139,8 @@ namespace Cybevex.Action
 
                 // Recipients always see Documents.zip, whatever the temp file is called.
                 attachment.ContentDisposition.FileName = "Documents.zip";
+                // Mono names the attachment after its Name, over the disposition's file name.
+                attachment.Name = "Documents.zip";
 
                 //send mail
                 message.Attachments.Add(attachment);

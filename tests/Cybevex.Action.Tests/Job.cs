@@ -100,7 +100,7 @@ namespace Cybevex.Action.Tests
         /// </summary>
         public static void Manage(string settingsTypeId, string elementId, string value)
         {
-            ActionService.Providers.ToString();
+            _ = ActionService.Providers;
             ConnectorSettingsElementTypeController.GetConnectorSettingsElementTypes(new Guid(settingsTypeId))[new Guid(elementId)].ElementValue = value;
         }
 
