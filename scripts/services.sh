@@ -14,7 +14,7 @@ mkdir -p "$RUN"
 PACKAGES="mono-complete python3-aiosmtpd cups-daemon cups-client printer-driver-cups-pdf postgresql mono-fastcgi-server4 nginx"
 missing=""
 for p in $PACKAGES; do
-    dpkg -s "$p" >/dev/null 2>&1 || missing="$missing $p"
+    dpkg-query -W -f='${Status}' "$p" 2>/dev/null | grep -q "install ok installed" || missing="$missing $p"
 done
 if [ -n "$missing" ]; then
     export DEBIAN_FRONTEND=noninteractive
