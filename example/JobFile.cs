@@ -34,6 +34,7 @@ namespace Cybevex.Example
             JobFile job = new JobFile { Wizard = new Wizard(), Actions = new List<ActionProperties>() };
             Guid jobGuid = Guid.NewGuid();
             Guid userGuid = Guid.NewGuid();
+            ProjectType projectType = (ProjectType)Enum.Parse(typeof(ProjectType), (string)root.Attribute("projectType") ?? "Document");
 
             // Loading the providers registers their action types and Manage settings.
             _ = ActionService.Providers;
@@ -80,7 +81,7 @@ namespace Cybevex.Example
                     Documents = documents,
                     JobGuid = jobGuid,
                     UserGuid = userGuid,
-                    ProjectTypeId = (ProjectType)Enum.Parse(typeof(ProjectType), (string)root.Attribute("projectType") ?? "Document")
+                    ProjectTypeId = projectType
                 });
             }
 
