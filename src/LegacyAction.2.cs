@@ -15,6 +15,11 @@ namespace Cybevex.Action
     /// </summary>
     public class LegacyAction : ActionProvider
     {
+        public LegacyAction()
+        {
+            RegisterActionType(ActionTypeID(), "Legacy", false);
+        }
+
         public override bool SupportsUI()
         {
             return true;

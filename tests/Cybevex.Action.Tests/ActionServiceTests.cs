@@ -58,6 +58,7 @@ namespace Cybevex.Action.Tests
             foreach (string type in types)
             {
                 Assert.Equal(new Guid(type), ActionService.FindProvider(new Guid(type)).ActionTypeID());
+                Assert.NotNull(Controller.RoutingTypeController.GetRoutingType(new Guid(type)));
             }
 
             ActionCollection collection = new ActionCollection();
