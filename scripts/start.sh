@@ -12,7 +12,11 @@ dotnet build -v q -nologo "$SITE/Cybevex.Example.csproj"
 # A new job needs a new process: the page keeps the job it read.
 pkill -f "fastcgi-mono-server4.exe.*--socket=tcp:127.0.0.1:9000" || true
 while listening 9000; do sleep 0.2; done
-CYBEVEX_JOB="$JOB" nohup fastcgi-mono-server4 --applications=/:"$SITE" --socket=tcp:127.0.0.1:9000 >"$RUN/fastcgi.log" 2>&1 &
+# Mono's OleDbConnection throws "OleDb is not implemented" from its constructor, and again from the
+# finalizer of the half-built object; under Mono's default policy an exception on the finalizer
+# thread ends the server. The legacy policy, read from a copy of Mono's config, drops it instead.
+sed 's|</configuration>|<legacyUnhandledExceptionPolicy enabled="1"/>\n</configuration>|' /etc/mono/config >"$RUN/mono.config"
+CYBEVEX_JOB="$JOB" MONO_CONFIG="$RUN/mono.config" nohup fastcgi-mono-server4 --applications=/:"$SITE" --socket=tcp:127.0.0.1:9000 >"$RUN/fastcgi.log" 2>&1 &
 wait_for 9000
 
 mkdir -p "$RUN/nginx"
