@@ -9,7 +9,7 @@ namespace Cybevex.Action
 {
     public class ActionService
     {
-        private static ActionCollection m_Providers = null;
+        private static volatile ActionCollection m_Providers = null;
         private static Object m_Lock = new Object();
 
         public static ActionCollection Providers
@@ -115,13 +115,13 @@ namespace Cybevex.Action
         /// </summary>
         private static WebControl ActionCustomUI(ActionProvider provider, ActionProperties properties)
         {
+            var temp = properties.Documents;
             try
             {
                 if (properties.Action.Conditions.CheckCondition())
                 {
                     UpdateActionInputs(properties);
 
-                    var temp = properties.Documents;
                     properties.Documents = StripNonSpecifiedDocuments(properties);
 
                     var result = provider.CustomUI(properties);
@@ -133,6 +133,7 @@ namespace Cybevex.Action
             }
             catch (Exception ex)
             {
+                properties.Documents = temp;
                 properties.Wizard.AddMessage(new Model.ActionFailedMessage(properties.Action.Name, ex.Message, properties.Action.Name));
             }
             return new WebControl(System.Web.UI.HtmlTextWriterTag.Span);
@@ -152,13 +153,14 @@ namespace Cybevex.Action
                     if (m_Providers == null)
                     {
                         section = (ActionSection)WebConfigurationManager.GetSection("action");
-                        m_Providers = new ActionCollection();
+                        ActionCollection providers = new ActionCollection();
 
                         if (section != null)
                         {
                             ProvidersHelper.InstantiateProviders(section.Providers,
-                              m_Providers, typeof(ActionProvider));
+                              providers, typeof(ActionProvider));
                         }
+                        m_Providers = providers;
                     }
                 }
             }

@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Specialized;
 using System.IO;
+using System.Reflection;
+using System.Threading;
 using Cybevex.Model;
 using Cybevex.QAWizard;
 using Xunit;
@@ -12,6 +15,17 @@ namespace Cybevex.Action.Tests
     public class ThrowingAction : ActionProvider
     {
         public const string TypeId = "5D1E0F3A-2B4C-4D6E-8F00-112233445566";
+
+        /// <summary>
+        /// Runs while this provider is loaded, before it is added to the collection.
+        /// </summary>
+        public static System.Action Loading;
+
+        public override void Initialize(string name, NameValueCollection config)
+        {
+            Loading?.Invoke();
+            base.Initialize(name, config);
+        }
 
         public override Guid ActionTypeID()
         {
@@ -64,6 +78,36 @@ namespace Cybevex.Action.Tests
             ActionCollection collection = new ActionCollection();
             Assert.Throws<ArgumentNullException>(() => collection.Add(null));
             Assert.Throws<ArgumentException>(() => collection.Add(new FailingDelivery()));
+        }
+
+        [Fact]
+        public void ARequestWhileProvidersLoadWaitsForThemAll()
+        {
+            Exception error = null;
+            Thread request = new Thread(() =>
+            {
+                try
+                {
+                    new Job(ThrowingAction.TypeId).Run();
+                }
+                catch (Exception ex)
+                {
+                    error = ex;
+                }
+            });
+            ThrowingAction.Loading = () => { request.Start(); request.Join(500); };
+            typeof(ActionService).GetField("m_Providers", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            try
+            {
+                _ = ActionService.Providers;
+            }
+            finally
+            {
+                ThrowingAction.Loading = null;
+            }
+
+            request.Join();
+            Assert.Null(error);
         }
 
         [Fact]
@@ -149,6 +193,8 @@ namespace Cybevex.Action.Tests
         public void ProviderThatThrowsLeavesAFailedMessageAndStillFinishes()
         {
             Job job = new Job(ThrowingAction.TypeId);
+            job.Document("Letter", ".docx", "letter");
+            job.Action.CustomDocuments.Add(new ActionDocument { DocumentGuid = Guid.NewGuid() });
 
             job.Run();
             string ui = job.RenderUI();
@@ -159,6 +205,7 @@ namespace Cybevex.Action.Tests
             Assert.All(job.Properties.Wizard.Messages, m => Assert.IsType<ActionFailedMessage>(m));
             Assert.Equal(2, job.Properties.Wizard.Messages.Count);
             Assert.StartsWith("Test Action: Test Action Failure: boom", job.Messages());
+            Assert.Single(job.Properties.Documents);
         }
 
         [Theory]
