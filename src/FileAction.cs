@@ -69,7 +69,7 @@ namespace Cybevex.Action
                 ActionOutput pathOutput = new ActionOutput();
                 pathOutput.ID = m_PathOutput;
                 pathOutput.Name = FILE_PATH;
-                pathOutput.Value = Path.Combine(savePath);
+                pathOutput.Value = savePath;
                 outputs.Add(pathOutput);
                 output.Outputs = outputs;
 
