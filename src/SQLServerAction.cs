@@ -136,7 +136,8 @@ namespace Cybevex.Action
 
 
             // Strip leading @ from param string; it will be re-added in foreach loop below
-            processedParams = processedParams.Substring(1);
+            if (processedParams.StartsWith("@"))
+                processedParams = processedParams.Substring(1);
 
             foreach (string param in processedParams.Split(new string[] { "\r@", "\n@" }, StringSplitOptions.RemoveEmptyEntries))
             {
