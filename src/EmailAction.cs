@@ -297,7 +297,6 @@ namespace Cybevex.Action
                             catch (Exception myEx)
                             {
                                 properties.AddMessage(myEx.Message, "Send Email Action Error");
-                                properties.AddMessage(myEx.Message, "Email Action Error");
                                 result.Result = ActionResultType.Failure;
                             }
                             finally

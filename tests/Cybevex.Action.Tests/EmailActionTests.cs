@@ -86,9 +86,8 @@ namespace Cybevex.Action.Tests
             ActionResult result = job.Run();
 
             Assert.Equal(ActionResultType.Failure, result.Result);
-            Assert.Equal(2, job.Properties.Wizard.Messages.Count);
+            Assert.Single(job.Properties.Wizard.Messages);
             Assert.StartsWith("Send Email Action Error: ", job.Messages());
-            Assert.Contains("Email Action Error: ", job.Messages().Split('\n')[1]);
         }
 
         [Fact]
