@@ -127,9 +127,12 @@ namespace Cybevex.Action
         private Dictionary<string, string> EvaluateParameters(string processedParams, QAWizard.Wizard wizard)
         {
             Dictionary<string, string> evaluatedParams = new Dictionary<string, string>();
-            // The parameter text must start with "p_". Each "p_" that follows a line break begins
+            // The opening "p_" is stripped when present. Each "p_" that follows a line break begins
             // a new parameter, and the prefix is put back on the key below.
-            processedParams = processedParams.Substring(2); // Strip off the opening p_
+            if (processedParams.StartsWith("p_"))
+            {
+                processedParams = processedParams.Substring(2); // Strip off the opening p_
+            }
 
             // For "p_a=1\r\np_b=2", splitting on "\np_" leaves "a=1\r" and "b=2"; Trim removes the
             // leftover "\r".
