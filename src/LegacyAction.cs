@@ -1,106 +1,145 @@
-using System;
-using System.IO;
-using System.Web.UI;
-using System.Web.UI.WebControls;
-using System.Threading.Tasks;
-using System.Collections.Specialized;
-using Cybevex.Extension.Action;
+using Cybevex.Delivery;
 using Cybevex.QAWizard;
-using Microsoft.Extensions.Configuration;
-using Microsoft.Practices.ServiceLocation;
+using Cybevex.Submission;
+using System;
+using System.Configuration.Provider;
+using System.Web.UI;
+using System.Web.UI.HtmlControls;
+using System.Web.UI.WebControls;
 
 namespace Cybevex.Action
 {
-    [Obsolete("Action providers are now obsolete. Please migrate to the new extension")]
-    public class LegacyAction<T> : ActionConnector where T : ActionProvider
+    /// <summary>
+    /// Runs every configured delivery provider and submission provider, then gathers their custom
+    /// UIs.
+    /// </summary>
+    public class LegacyAction : ActionProvider
     {
-        T m_Provider;
         public LegacyAction()
         {
-            m_Provider = Activator.CreateInstance<T>();
-
-            // Keys are compared ordinally, so setting names are case-sensitive.
-            NameValueCollection config = new NameValueCollection(StringComparer.Ordinal);
-
-            //Fetch config
-            var configuration = ServiceLocator.Current.GetInstance<IConfigurationRoot>();
-            string assembly = m_Provider.GetType().AssemblyQualifiedName;
-            string sourceAssembly = assembly.Substring(0, assembly.IndexOf(",", assembly.IndexOf(",") + 1));
-            // A fresh name is made on every construction, so no two instances share a provider
-            // name.
-            string providerName = Guid.NewGuid().ToString();
-            
-            var assemblySection = configuration.GetSection("LegacyActions:" + sourceAssembly);
-            // The section is read under the key as written, then with spaces removed. Settings
-            // found under both keys are added twice, and Add joins the duplicate values with a
-            // comma.
-            for (int i = 0; i < 2; i++)
-            {
-                if (i == 1)
-                {
-                    assemblySection = configuration.GetSection("LegacyActions:" + sourceAssembly.Replace(" ", ""));
-                }
-
-                foreach (var configSetting in assemblySection.GetChildren())
-                {
-                    config.Add(configSetting.Key, configSetting.Value);
-                }
-            }
-
-            m_Provider.Initialize(providerName, config);
-        }
-
-        public override ExtensionIdentity ExtensionIdentity
-        {
-            get
-            {
-                var guid = m_Provider.ActionTypeID();
-                return new ExtensionIdentity { Id = guid, Name = guid.ToString() };
-            }
-            // The identity always comes from the provider, so any value assigned here is
-            // discarded.
-            protected set
-            {
-            }
-        }
-
-        public override Task<ActionResult> RunAsync(Cybevex.QAWizard.ActionProperties properties)
-        {
-            // The provider runs synchronously on the calling thread, so an exception it throws
-            // surfaces directly rather than as a faulted task.
-            return Task.FromResult(m_Provider.Run(properties));
-        }
-
-        public override void WriteHtml(Cybevex.QAWizard.ActionProperties properties, TextWriter writer)
-        {
-            // The default CustomUI throws NotImplementedException, so this should only be reached
-            // when SupportsUI is true.
-            WebControl ctrl = m_Provider.CustomUI(properties);
-            var controls = ctrl.Controls;
-
-            using (var htmlWriter = new HtmlTextWriter(writer))
-            {
-                ctrl.RenderControl(htmlWriter);
-            }
-        }
-
-        public override bool SupportsRun()
-        {
-            return m_Provider.SupportsRun();
+            RegisterActionType(ActionTypeID(), "Legacy", false);
         }
 
         public override bool SupportsUI()
         {
-            return m_Provider.SupportsUI();
+            return true;
         }
 
-        public override bool IsLicensed(Guid businessUnitGuid)
+        public override bool SupportsRun()
         {
-            var module = m_Provider.RegisteredModuleId;
-            // A provider that never registered a module id needs no licence; otherwise the
-            // business unit must hold that module.
-            return String.IsNullOrEmpty(module)
-                || Controller.LicenseController.HasModule(businessUnitGuid, module);
+            return true;
+        }
+
+        public override ActionResult Run(ActionProperties properties)
+        {
+            ActionResult result = new ActionResult();
+            result.Result = ActionResultType.Success;
+
+            //Run document providers
+            if (properties.ProjectTypeId != Model.ProjectType.Search)
+            {
+                try
+                {
+                    foreach (DeliveryProvider prv in DeliveryService.Providers)
+                    {
+                        // A failing provider is reported and marks the result as failed, but the
+                        // remaining providers still run.
+                        try
+                        {
+                            DeliveryService.DeliverDocument(prv.Name, properties.UserGuid, properties.JobGuid, properties.Documents, properties.Wizard);
+                        }
+                        catch (Exception myEx)
+                        {
+                            properties.AddMessage(prv.Name + " Failure: " + myEx.Message);
+                            result.Result = ActionResultType.Failure;
+                        }
+                    }
+                }
+                catch (Exception myEx)
+                {
+                    properties.AddMessage("Problem running Legacy Providers: " + myEx.Message);
+                    result.Result = ActionResultType.Failure;
+                }
+            }
+
+            //Run submission providers
+            try
+            {
+                foreach (SubmissionProvider prv in SubmissionService.Providers)
+                {
+                    try
+                    {
+                        SubmissionService.Submit(prv.Name, properties.UserGuid, properties.Wizard);
+                    }
+                    catch (Exception myEx)
+                    {
+                        properties.AddMessage(prv.Name + " Failure: " + myEx.Message);
+                        result.Result = ActionResultType.Failure;
+                    }
+                }
+            }
+            catch (Exception myEx)
+            {
+                properties.AddMessage("Problem running Legacy Providers: " + myEx.Message);
+                result.Result = ActionResultType.Failure;
+            }
+
+            return result;
+        }
+
+        public override WebControl CustomUI(ActionProperties properties)
+        {
+            WebControl c = new WebControl(HtmlTextWriterTag.Span);
+
+            //Grab document providers' CustomUI controls
+            if (properties.ProjectTypeId != Model.ProjectType.Search)
+            {
+                try
+                {
+                    foreach (DeliveryProvider prv in DeliveryService.Providers)
+                    {
+                        try
+                        {
+                            c.Controls.Add(DeliveryService.CustomUI(prv.Name, properties.UserGuid, properties.JobGuid, properties.Documents, properties.Wizard));
+                        }
+                        catch (Exception myEx)
+                        {
+                            properties.AddMessage(prv.Name + " Failure: " + myEx.Message);
+                        }
+                    }
+                }
+                catch (Exception myEx)
+                {
+                    properties.AddMessage("Problem running Legacy Providers: " + myEx.Message);
+                }
+            }
+
+            //Grab submission providers' CustomUUI controls
+            try
+            {
+                foreach (SubmissionProvider prv in SubmissionService.Providers)
+                {
+                    try
+                    {
+                        c.Controls.Add(SubmissionService.CustomUI(prv.Name, properties.UserGuid, properties.Wizard));
+                    }
+                    catch (Exception myEx)
+                    {
+                        properties.AddMessage(prv.Name + " Failure: " + myEx.Message);
+                    }
+                }
+            }
+            catch (Exception myEx)
+            {
+                properties.AddMessage("Problem running Legacy Providers: " + myEx.Message);
+            }
+
+            return c;
+        }
+
+        public override Guid ActionTypeID()
+        {
+            return new System.Guid("7942312B-5F41-43B8-8680-7C6C51B73802");
         }
     }
 }
