@@ -111,7 +111,7 @@ namespace Cybevex.Action
 
                 output.ID = m_Action_Output_Proc_Output;
                 output.Name = RESPONSE_OUTPUT;
-                output.Value = CallStoredProcedure(parameters, connStr, spName, properties); ;
+                output.Value = CallStoredProcedure(parameters, connStr, spName, properties);
 
                 outputs.Add(output);
 
