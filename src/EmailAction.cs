@@ -177,7 +177,7 @@ namespace Cybevex.Action
                             aMsg = new Aspose.Email.Mail.MailMessage();
                         }
 
-                        aMsg.Subject = subject.ToString();
+                        aMsg.Subject = subject;
                         aMsg.From = new Aspose.Email.Mail.MailAddress(addressFrom);
                         if(addresses.Count > 0)
                         {
@@ -253,8 +253,8 @@ namespace Cybevex.Action
                     {
                         //Not sending an mht document, so work with the rich text
                         System.Net.Mail.MailMessage message = new System.Net.Mail.MailMessage();
-                        message.Subject = subject.ToString();
-                        message.Body = bodyText.ToString();
+                        message.Subject = subject;
+                        message.Body = bodyText;
                         message.From = new System.Net.Mail.MailAddress(addressFrom);
                         message.IsBodyHtml = true;
                         message.BodyEncoding = System.Text.Encoding.UTF8;
