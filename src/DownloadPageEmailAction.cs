@@ -126,7 +126,7 @@ namespace Cybevex.Action
         public override ActionResult Run(ActionProperties properties)
         {
             ActionResult output = new ActionResult();
-            output.Result = default(ActionResultType);
+            output.Result = ActionResultType.Success;
             return output;
         }
     }
